@@ -1,0 +1,7 @@
+namespace TorraTia.Enums
+{
+    public enum SalesTransactionTypeE
+    {
+        Standard = 1
+    }
+}

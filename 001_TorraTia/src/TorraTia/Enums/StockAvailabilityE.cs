@@ -1,0 +1,7 @@
+namespace TorraTia.Enums
+{
+    public enum StockAvailability
+    {
+        NoStock = 4
+    }
+}

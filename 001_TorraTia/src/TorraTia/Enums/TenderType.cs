@@ -1,0 +1,7 @@
+namespace TorraTia.Enums
+{
+    public enum TenderTypeE
+    {
+        OnlinePayment = 10,
+    }
+}
