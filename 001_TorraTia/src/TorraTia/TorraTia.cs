@@ -40,12 +40,15 @@ namespace TorraTia
 
         protected override async void OnStart(string[] args)
         {
-            var sc = new ServiceController();
-            sc.ServiceName = "MSSQL$SQLEXPRESS";
-
-            if (sc.Status != ServiceControllerStatus.Running)
+            if (Environment.OSVersion.Platform == PlatformID.Win32NT)
             {
-                sc.WaitForStatus(ServiceControllerStatus.Running);
+                var sc = new ServiceController();
+                sc.ServiceName = "MSSQL$SQLEXPRESS";
+
+                if (sc.Status != ServiceControllerStatus.Running)
+                {
+                    sc.WaitForStatus(ServiceControllerStatus.Running);
+                }
             }
 
             try
@@ -150,8 +153,8 @@ namespace TorraTia
                             Transaction_Total = Math.Round(onlineSalesTransaction.TransactionTotalVatIncl, 2),
                             Vat_Total = Math.Round(onlineSalesTransaction.TransactionTotalVatIncl * _vatPercentage, 2),
                             Amount_Tendered = Math.Round(onlineSalesTransaction.TransactionTotalVatIncl),
-                            Sales_Transaction_Type_ID = (int)SalesTransactionTypeE.Sales,
-                            Sales_Status_ID = (int)SaleStatusE.FullSale,
+                            Sales_Transaction_Type_ID = (int)SalesTransactionTypeE.Standard,
+                            Sales_Status_ID = (int)SalesTransactionStatusE.Completed,
                             Store_ID = Convert.ToInt64(StaticGlobalVariables.SystemDefaultList["Main_Store_ID"]),
                             OnlineTransactionId = onlineWebTransaction.OnlineTransactionId,
                         };
@@ -197,12 +200,12 @@ namespace TorraTia
 
                             var _tender = new Tender
                             {
-                                Tender_Source_ID = (int)TenderSource.Sales_Transaction,
+                                Tender_Source_ID = (int)TenderSourceE.SalesTransaction,
                                 Tender_Amount = Convert.ToDecimal(_salesTransaction.Transaction_Total),
                                 Source_Document_ID = _salesTransaction.Sales_Transaction_ID,
                                 Cashier_Session_ID = _cashierSession.Cashier_Session_ID,
                                 Store_ID = Convert.ToInt64(StaticGlobalVariables.SystemDefaultList["Main_Store_ID"]),
-                                Tender_Type_ID = (int)TenderTypeE.Online,
+                                Tender_Type_ID = (int)TenderTypeE.OnlinePayment,
                                 Rounding = 0
                             };
 
@@ -395,12 +398,12 @@ namespace TorraTia
 
                 _context.Tenders.Add(new Tender
                 {
-                    Tender_Source_ID = (int)TenderSource.SSB_TillTransaction,
+                    Tender_Source_ID = (int)TenderSourceE.SSBPayment,
                     Tender_Amount = onlineSSB.Totalpayment,
                     Source_Document_ID = till_Transaction.SSB_Till_Transaction_ID,
                     Cashier_Session_ID = newContract.Cashier_Session_ID.Value,
                     Store_ID = newContract.Store_ID,
-                    Tender_Type_ID = (int)TenderTypeE.Online,
+                    Tender_Type_ID = (int)TenderTypeE.OnlinePayment,
                     Rounding = 0,
                 });
 
@@ -809,7 +812,7 @@ namespace TorraTia
                     serviceErrorLog = new ServiceErrorLog()
                     {
                         Created = StaticGlobalVariables.GetCurrentServerDate(),
-                        ErrorTypeId = (int)ServiceErrorE.OutofStockLogUploadError,
+                        ErrorTypeId = (int)ServiceErrorE.APIFailure,
                         WebOnlineOrderId = WebTransactionId,
                         ErrorLog = noStockResult.Item2,
                         StockCode = stockCode,
