@@ -13,6 +13,7 @@ namespace OnlineServiceApi
             var recordFile = args.Length > 1 ? args[1] : "/tmp/online-api.log";
             var listener = new HttpListener();
             listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
+            listener.Prefixes.Add("http://localhost:" + port + "/");
             listener.Start();
             Console.WriteLine("Online API stand-in on http://127.0.0.1:{0}/, recording to {1}", port, recordFile);
             while (true)

@@ -176,7 +176,8 @@ namespace SqlServerStandIn
                     Username = user,
                     Password = Encoding.Unicode.GetString(passwordBytes),
                     Database = database,
-                    Timezone = TimeZoneInfo.Local.Id
+                    Timezone = TimeZoneInfo.Local.Id,
+                    Pooling = false
                 }.ConnectionString);
                 _postgres.Open();
             }

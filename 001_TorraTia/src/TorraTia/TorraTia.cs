@@ -75,11 +75,11 @@ namespace TorraTia
 
         #region Processing
 
-        private void ProcessSalesTransactionRecords(List<OnlineTransaction> _onlineSalesTransactions)
+        private async Task ProcessSalesTransactionRecords(List<OnlineTransaction> _onlineSalesTransactions)
         {
             if (_onlineSalesTransactions.Any())
             {
-                _onlineSalesTransactions.ForEach(async i =>
+                foreach (var i in _onlineSalesTransactions)
                 {
                     var _availableStockCodes = new List<string>();
                     try
@@ -95,7 +95,7 @@ namespace TorraTia
                             }
                             else
                             {
-                                SendNoStockNotification(k.StockCode, Convert.ToInt64(i.WebTransactionId), i.OnlineTransactionNumber);
+                                SendNoStockNotification(k.StockCode, Convert.ToInt64(i.WebTransactionId), i.OnlineTransactionNumber).Wait();
                                 return;
                             }
                         });
@@ -109,7 +109,7 @@ namespace TorraTia
                     {
                         LogError(Convert.ToInt64(i.WebTransactionId), ServiceErrorE.SalesTransaction, ex.Message, true);
                     }
-                });
+                }
             }
         }
 
@@ -625,7 +625,7 @@ namespace TorraTia
                     var onlineTransaction = await GetOnlineTransactionList().ConfigureAwait(false);
 
                     var salesTransactions = onlineTransaction.Where(i => i.OnlineTransactionTypeId == 1).ToList();
-                    ProcessSalesTransactionRecords(salesTransactions);
+                    await ProcessSalesTransactionRecords(salesTransactions).ConfigureAwait(false);
 
                     if (onlineTransaction.Where(i => i.OnlineTransactionTypeId == 2).Any())
                     {
@@ -768,7 +768,7 @@ namespace TorraTia
             return null;
         }
 
-        private async void SendNoStockNotification(string stockCode, long WebTransactionId, string OnlineTransactionNumber)
+        private async Task SendNoStockNotification(string stockCode, long WebTransactionId, string OnlineTransactionNumber)
         {
             try
             {
