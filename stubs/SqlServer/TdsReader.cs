@@ -143,6 +143,20 @@ namespace SqlServerStandIn
                             return new ParameterValue { Literal = "'\\x" + Convert.ToHexString(value) + "'::bytea" };
                         return Quoted(type == 0xE7 || type == 0xEF ? Encoding.Unicode.GetString(value) : Encoding.Latin1.GetString(value));
                     }
+                case 0x63:
+                case 0x23:
+                case 0x22:
+                    {
+                        Bytes(type == 0x22 ? 4 : 9);
+                        var length = BinaryPrimitives.ReadInt32LittleEndian(_data.AsSpan(Position));
+                        Position += 4;
+                        if (length < 0)
+                            return Null();
+                        var value = Bytes(length);
+                        if (type == 0x22)
+                            return new ParameterValue { Literal = "'\\x" + Convert.ToHexString(value) + "'::bytea" };
+                        return Quoted(type == 0x63 ? Encoding.Unicode.GetString(value) : Encoding.Latin1.GetString(value));
+                    }
                 default:
                     throw new InvalidDataException("Unsupported parameter type 0x" + type.ToString("X2"));
             }

@@ -122,6 +122,37 @@ namespace BackOffice.Tests
             Assert.Contains(File.ReadAllLines(_apiRecord), l => l.StartsWith("POST\t/api/ServiceErrorLog\t") && l.Contains("\"WebOnlineOrderId\":801"));
         }
 
+        [Fact]
+        public void SsbRenewal_RenewsContractOfTwoItemsAndClosesTheOldOne()
+        {
+            OpenTradingDay(true);
+            AddStock("SC-1", 0);
+            AddStock("SC-2", 0);
+            PosDatabase.Execute("INSERT INTO Seller (First_Name, Surname, ID_Number, Identity_Type_ID) VALUES ('Sipho', 'Dlamini', '7505055009081', 1)");
+            PosDatabase.Execute("INSERT INTO SSB (InitiationFee, Seller_ID, ContractNumber, InterestPerc, InitiationFeePaid, Secured_Amount, CreationDate, MaturityDate, Identity_Type_ID, Store_ID, IsPawnExpress, Cashier_Session_ID) VALUES (50, 1, 'C-100', 10, 0, 1000, GETDATE(), GETDATE(), 1, 1, 0, 1)");
+            PosDatabase.Execute("INSERT INTO SSB_Item (Stock_Item_ID, SSB_ID, Store_ID, Capital) VALUES (1, 1, 1, 600), (2, 1, 1, 400)");
+            PosDatabase.Execute("INSERT INTO Quarintine_Rel_Line (Stock_Item_ID, Quarintine_Release_ID) VALUES (1, 1), (2, 1)");
+            var items = string.Join(",", new[] { "1,1,600", "2,2,400" }.Select(i => i.Split(',')).Select(i =>
+                "{\"SSBItemId\":" + i[0] + ",\"StockItemId\":" + i[1] + ",\"SSBId\":1,\"Capital\":" + i[2] + ",\"InitiationFee\":50,\"InitiationFeeVatPortion\":6.52,\"InitPaid\":false,"
+                + "\"sSBPayments\":[{\"SSBId\":1,\"Amount_Paid\":60,\"PaymentTypeId\":3},{\"SSBId\":1,\"Amount_Paid\":34.5,\"PaymentTypeId\":4}]}"));
+            var detail = "{\"OnlineTransactionNumber\":\"WEB-901\",\"NewContractInitiationFee\":50,\"InitPaid\":true,\"InterestPercent\":10,\"ServiceFeePercent\":5,\"Capital\":1000,\"Totalpayment\":287.5,\"sSBItems\":[" + items + "]}";
+            PosDatabase.Execute("INSERT INTO OnlineTransaction (WebTransactionId, OnlineTransactionTypeId, ReceivedDate, TransactionDetail, OnlineTransactionNumber) VALUES (901, 2, GETDATE(), '" + detail + "', 'WEB-901')");
+
+            _host.LoadStore();
+            _host.CheckOnlineTransactions();
+
+            Assert.Equal(1, PosDatabase.WaitForCount(Sale, 1));
+            Assert.Equal(1, PosDatabase.Count("SSB WHERE SSB_ID = 2 AND ContractNumber = 'WEB-901' AND Seller_ID = 1 AND Secured_Amount = 1000 AND InitiationFeePaid = 1 AND Interest_Amount = 100 AND AdminFeeAmount = 50 AND AdminFeeVat = 7.5 AND InitiationFeeVat = 7.5"));
+            Assert.Equal(2, PosDatabase.Count("SSB_Item WHERE SSB_ID = 2"));
+            Assert.Equal(2, PosDatabase.Count("Stock_Item WHERE Target_Release_Date IS NOT NULL"));
+            Assert.Equal(0, PosDatabase.Count("Quarintine_Rel_Line"));
+            Assert.Equal(1, PosDatabase.Count("SSB_Till_Transaction t JOIN Tender d ON d.Source_Document_ID = t.SSB_Till_Transaction_ID WHERE t.Customer_ID = 1 AND d.Tender_Source_ID = 3 AND d.Tender_Amount = 287.5"));
+            Assert.Equal(7, PosDatabase.Count("SSB_Payment"));
+            Assert.Equal(4, PosDatabase.Count("SSB_Till_Transaction_Detail"));
+            Assert.Equal(2, PosDatabase.Count("SSB_Item WHERE SSB_ID = 1 AND Redeemed = 1 AND NewContractID = 2"));
+            Assert.Equal(1, PosDatabase.Count("SSB WHERE SSB_ID = 1 AND InitiationFeePaid = 1 AND Redeemed_By = 'Sipho Dlamini Online Renewal' AND Repayment_Date IS NOT NULL"));
+        }
+
         private static void OpenTradingDay(bool withCashierSession)
         {
             PosDatabase.Execute("INSERT INTO Trading_Day (Trading_Date, Store_ID) VALUES (CAST(GETDATE() AS date), 1)");

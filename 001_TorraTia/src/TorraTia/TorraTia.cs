@@ -242,7 +242,7 @@ namespace TorraTia
             }
         }
 
-        private async void ProcessSSBRenewals(List<OnlineTransaction> _onlineSSbRenewals)
+        private async Task ProcessSSBRenewals(List<OnlineTransaction> _onlineSSbRenewals)
         {
             foreach (var onlineTransaction in _onlineSSbRenewals)
             {
@@ -419,6 +419,8 @@ namespace TorraTia
                     ProcessItemClosure(i, till_Transaction.SSB_Till_Transaction_ID, seller, newContract.CreationDate, newContract);
                 });
 
+                _context.SaveChanges();
+
                 _onlineSsbPayments.ForEach(i =>
                 {
                     CheckContractFinal(i, seller, transDate.Value);
@@ -573,19 +575,25 @@ namespace TorraTia
 
             if (!string.IsNullOrEmpty(timer))
             {
-                _salesTimer = new System.Threading.Timer(async i =>
+                _salesTimer = new System.Threading.Timer(i =>
                 {
-                    await CheckOnlineTransactions().ConfigureAwait(false);
+                    lock (_context)
+                    {
+                        CheckOnlineTransactions().Wait();
+                    }
                 },
                 null, TimeSpan.FromSeconds(_seconds), TimeSpan.FromMinutes(Convert.ToDouble(timer)));
             }
 
             if (!string.IsNullOrEmpty(errInterval))
             {
-                _failedLogTimer = new System.Threading.Timer(async i =>
+                _failedLogTimer = new System.Threading.Timer(i =>
                 {
-                    var z = GetErrorQueue();
-                    await ProcessErrorQueueItems(z).ConfigureAwait(false);
+                    lock (_context)
+                    {
+                        var z = GetErrorQueue();
+                        ProcessErrorQueueItems(z).Wait();
+                    }
                 },
                 null, TimeSpan.FromSeconds(_seconds), TimeSpan.FromMinutes(Convert.ToDouble(errInterval)));
             }
@@ -630,7 +638,7 @@ namespace TorraTia
                     if (onlineTransaction.Where(i => i.OnlineTransactionTypeId == 2).Any())
                     {
                         var sSBRenewals = onlineTransaction.Where(i => i.OnlineTransactionTypeId == 2).ToList();
-                        ProcessSSBRenewals(sSBRenewals);
+                        await ProcessSSBRenewals(sSBRenewals).ConfigureAwait(false);
                     }
                 }
             }
