@@ -50,7 +50,8 @@ case "${1:-}" in
         start_broker
         start_api
         tests=$root/tests/BackOffice.Tests/bin/Debug/net48
-        cp ~/.nuget/packages/xunit.runner.console/2.9.3/tools/net48/* "$tests/"
+        packages=$(dotnet nuget locals global-packages -l | sed 's/^[^:]*: //')
+        cp "$packages"/xunit.runner.console/2.9.3/tools/net48/* "$tests/"
         mkdir -p "$eventlog"
         set +e
         (cd "$tests" && MONO_EVENTLOG_TYPE=local:$eventlog ONLINE_API_RECORD=$api_record mono xunit.console.exe BackOffice.Tests.dll -appdomains denied -parallel none -xml "$tests/results.xml")
