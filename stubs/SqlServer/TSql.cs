@@ -92,14 +92,8 @@ namespace SqlServerStandIn
             for (var i = 0; i < text.Length; i++)
             {
                 var c = text[i];
-                if (c == '\'')
-                    inString = !inString;
-                if (inString)
+                if (!Scan(c, ref inString, ref depth))
                     continue;
-                if (c == '(')
-                    depth++;
-                else if (c == ')')
-                    depth--;
                 var newStatement = depth == 0 && c == '\n' && Regex.IsMatch(text.Substring(i + 1), @"^\s*(SELECT|INSERT|UPDATE|DELETE)\b", RegexOptions.IgnoreCase)
                     && !Regex.IsMatch(text.Substring(start, i - start), @"(UNION|ALL|EXCEPT|INTERSECT|\()\s*$", RegexOptions.IgnoreCase)
                     && text.Substring(start, i - start).Trim().Length > 0;
@@ -112,6 +106,20 @@ namespace SqlServerStandIn
             }
             if (text.Substring(start).Trim().Length > 0)
                 yield return text.Substring(start);
+        }
+
+        // Follows the parenthesis depth outside string literals; false for a character inside one.
+        private static bool Scan(char c, ref bool inString, ref int depth)
+        {
+            if (c == '\'')
+                inString = !inString;
+            if (inString)
+                return false;
+            if (c == '(')
+                depth++;
+            else if (c == ')')
+                depth--;
+            return true;
         }
 
         // SELECT TOP (n) ... becomes SELECT ... LIMIT n at the end of the same query level.
@@ -127,14 +135,7 @@ namespace SqlServerStandIn
                 var end = match.Index;
                 for (; end < statement.Length; end++)
                 {
-                    var c = statement[end];
-                    if (c == '\'')
-                        inString = !inString;
-                    if (inString)
-                        continue;
-                    if (c == '(')
-                        depth++;
-                    else if (c == ')' && --depth < 0)
+                    if (Scan(statement[end], ref inString, ref depth) && depth < 0)
                         break;
                 }
                 statement = statement.Insert(end, " LIMIT " + match.Groups[1].Value + " ");
