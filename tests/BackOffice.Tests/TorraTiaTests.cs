@@ -57,7 +57,7 @@ namespace BackOffice.Tests
             Assert.Equal(2, PosDatabase.Count("Sales_Transaction_Line WHERE Sales_Transaction_ID = " + sale + " AND Vat = 15"));
             Assert.Equal(1, PosDatabase.Count("OnlineOrder WHERE OnlineTransactionId = 501 AND SalesTransactionId = " + sale));
             Assert.Equal(1, PosDatabase.Count("Sales_Transaction s JOIN Seller c ON c.Seller_ID = s.Client_ID WHERE s.Transaction_Number = 'WEB-502' AND c.First_Name = '//CASH BUYER//'"));
-            Assert.Equal(6, PosDatabase.Count("Stock_Movement"));
+            Assert.Equal(4, PosDatabase.Count("Stock_Movement WHERE Source_Document_Type_ID = 31 AND Source_Document_ID = " + sale));
             Assert.Equal(3, PosDatabase.Count("Stock_Item_Count WHERE Stock_Holding_Group_ID = 2 AND Stock_Count = 0"));
             Assert.Equal(3, PosDatabase.Count("Stock_Item_Count WHERE Stock_Holding_Group_ID = 16 AND Stock_Count = 1"));
             Assert.Equal(3, PosDatabase.Count("Stock_Item WHERE Sales_Date IS NOT NULL AND Sales_Ex_Price = 100"));

@@ -192,11 +192,11 @@ namespace TorraTia
                         onlineWebTransaction.MelterexProcessed = curDate;
                         onlineWebTransaction.IsSuccessful = true;
 
-                        DoStockMovement(_salesTransaction.Sales_Transaction_Line.ToList());
-
                         if (NoValidationErrors(out _validationErrors))
                         {
                             await _context.SaveChangesAsync().ConfigureAwait(false);
+
+                            DoStockMovement(_salesTransaction.Sales_Transaction_Line.ToList());
 
                             var _tender = new Tender
                             {
