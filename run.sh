@@ -53,6 +53,7 @@ case "${1:-}" in
         packages=$(dotnet nuget locals global-packages -l | sed 's/^[^:]*: //')
         cp "$packages"/xunit.runner.console/2.9.3/tools/net48/* "$tests/"
         mkdir -p "$eventlog"
+        rm -f "$tests/results.xml"
         set +e
         (cd "$tests" && MONO_EVENTLOG_TYPE=local:$eventlog ONLINE_API_RECORD=$api_record mono xunit.console.exe BackOffice.Tests.dll -appdomains denied -parallel none -xml "$tests/results.xml")
         set -e

@@ -55,6 +55,7 @@ namespace BackOffice.Tests
             var sale = PosDatabase.Scalar("SELECT Sales_Transaction_ID FROM Sales_Transaction WHERE Transaction_Number = 'WEB-501' AND Client_ID = " + newSeller + " AND Sales_Status_ID = 4 AND Store_ID = 1");
             Assert.NotNull(sale);
             Assert.Equal(2, PosDatabase.Count("Sales_Transaction_Line WHERE Sales_Transaction_ID = " + sale + " AND Vat = 15"));
+            Assert.Equal(1, PosDatabase.Count("Sales_Transaction WHERE Sales_Transaction_ID = " + sale + " AND Vat_Total = 26.09"));
             Assert.Equal(1, PosDatabase.Count("OnlineOrder WHERE OnlineTransactionId = 501 AND SalesTransactionId = " + sale));
             Assert.Equal(1, PosDatabase.Count("Sales_Transaction s JOIN Seller c ON c.Seller_ID = s.Client_ID WHERE s.Transaction_Number = 'WEB-502' AND c.First_Name = '//CASH BUYER//'"));
             Assert.Equal(4, PosDatabase.Count("Stock_Movement WHERE Source_Document_Type_ID = 31 AND Source_Document_ID = " + sale));
@@ -79,6 +80,48 @@ namespace BackOffice.Tests
             Assert.Equal(1, PosDatabase.WaitForCount("ServiceErrorLog WHERE ErrorTypeId = 4 AND StockCode = 'SC-9' AND WebOnlineOrderId = 601 AND ProcessedDate IS NOT NULL", 1));
             Assert.Equal(1, PosDatabase.Count("Sales_Transaction_Line"));
             Assert.Contains(File.ReadAllLines(_apiRecord), l => l.StartsWith("POST\t/api/NoStock\tYOUR_API_KEY\t") && l.Contains("\"StockCode\":\"SC-9\""));
+        }
+
+        [Fact]
+        public void OnlineSale_AllLinesOutOfStock_ReportedOnceAndClosedUnsold()
+        {
+            OpenTradingDay(true);
+            AddStock("SC-9", 0);
+            AddOnlineSale(602, "WEB-602", "", "SC-9");
+
+            _host.LoadStore();
+            _host.CheckOnlineTransactions();
+            _host.CheckOnlineTransactions();
+
+            Assert.Equal(1, PosDatabase.Count("OnlineTransaction WHERE MelterexProcessed IS NOT NULL AND IsSuccessful = 0"));
+            Assert.Equal(1, PosDatabase.Count("ServiceErrorLog WHERE ErrorTypeId = 4 AND StockCode = 'SC-9'"));
+            Assert.Equal(0, PosDatabase.Count("Sales_Transaction"));
+        }
+
+        [Fact]
+        public void OnlineSales_DatabaseRefusesOne_ErrorLoggedAndTheNextSells()
+        {
+            OpenTradingDay(true);
+            AddStock("SC-1", 1);
+            AddStock("SC-2", 1);
+            PosDatabase.Execute("INSERT INTO Seller (First_Name, Identity_Type_ID) VALUES ('//CASH BUYER//', 1)");
+            AddOnlineSale(1001, "WEB-1001", "", "SC-1");
+            AddOnlineSale(1002, "WEB-1002", "", "SC-2");
+            PosDatabase.Execute("ALTER TABLE Sales_Transaction ADD CONSTRAINT Refuse_WEB_1001 CHECK (Transaction_Number <> 'WEB-1001')");
+            try
+            {
+                _host.LoadStore();
+                _host.CheckOnlineTransactions();
+            }
+            finally
+            {
+                PosDatabase.Execute("ALTER TABLE Sales_Transaction DROP CONSTRAINT Refuse_WEB_1001");
+            }
+
+            Assert.Equal(1, PosDatabase.Count("ServiceErrorLog WHERE ErrorTypeId = 2 AND WebOnlineOrderId = 1001"));
+            Assert.Equal(1, PosDatabase.Count("OnlineTransaction WHERE WebTransactionId = 1001 AND MelterexProcessed IS NULL"));
+            Assert.Equal(1, PosDatabase.Count("Sales_Transaction WHERE Transaction_Number = 'WEB-1002'"));
+            Assert.Equal(1, PosDatabase.Count(Sale));
         }
 
         [Fact]

@@ -104,6 +104,12 @@ namespace TorraTia
                         {
                             await CreateSalesTransaction(_salesTransactionHolder, _availableStockCodes, i).ConfigureAwait(false);
                         }
+                        else
+                        {
+                            i.MelterexProcessed = StaticGlobalVariables.GetCurrentServerDate();
+                            i.IsSuccessful = false;
+                            await _context.SaveChangesAsync().ConfigureAwait(false);
+                        }
                     }
                     catch (Exception ex)
                     {
@@ -151,7 +157,7 @@ namespace TorraTia
                             Transaction_Number = onlineWebTransaction.OnlineTransactionNumber,
                             Client_ID = _seller.Seller_ID,
                             Transaction_Total = Math.Round(onlineSalesTransaction.TransactionTotalVatIncl, 2),
-                            Vat_Total = Math.Round(onlineSalesTransaction.TransactionTotalVatIncl * _vatPercentage, 2),
+                            Vat_Total = Math.Round(onlineSalesTransaction.TransactionTotalVatIncl * _vatPercentage / (1 + _vatPercentage), 2),
                             Amount_Tendered = Math.Round(onlineSalesTransaction.TransactionTotalVatIncl),
                             Sales_Transaction_Type_ID = (int)SalesTransactionTypeE.Standard,
                             Sales_Status_ID = (int)SalesTransactionStatusE.Completed,
@@ -883,6 +889,8 @@ namespace TorraTia
 
                 CreateEventViewerLog(fullMessage);
 
+                DiscardPendingChanges();
+
                 var serviceErrorlog = new ServiceErrorLog()
                 {
                     Created = StaticGlobalVariables.GetCurrentServerDate(),
@@ -895,6 +903,17 @@ namespace TorraTia
                 _context.ServiceErrorLogs.Add(serviceErrorlog);
 
                 _context.SaveChanges();
+            }
+        }
+
+        // The work that failed is not saved with its error log, nor retried by the saves that follow it.
+        private void DiscardPendingChanges()
+        {
+            foreach (var entry in _context.ChangeTracker.Entries().Where(e => e.State == EntityState.Added || e.State == EntityState.Modified).ToList())
+            {
+                if (entry.State == EntityState.Modified)
+                    entry.CurrentValues.SetValues(entry.OriginalValues);
+                entry.State = entry.State == EntityState.Added ? EntityState.Detached : EntityState.Unchanged;
             }
         }
 
