@@ -189,7 +189,7 @@ namespace TorraTia
                         _context.OnlineOrders.Add(new OnlineOrder()
                         {
                             SalesTransactionId = _salesTransaction.Sales_Transaction_ID,
-                            OnlineOrderStatusId = 1,
+                            OnlineOrderStatusId = (int)OnlineOrderE.Processed,
                             ProcessedDate = curDate,
                             OnlineTransactionId = Convert.ToInt64(onlineWebTransaction.WebTransactionId),
                             OnlineTransactionNumber = onlineWebTransaction.OnlineTransactionNumber,
@@ -638,12 +638,12 @@ namespace TorraTia
                 {
                     var onlineTransaction = await GetOnlineTransactionList().ConfigureAwait(false);
 
-                    var salesTransactions = onlineTransaction.Where(i => i.OnlineTransactionTypeId == 1).ToList();
+                    var salesTransactions = onlineTransaction.Where(i => i.OnlineTransactionTypeId == (int)OnlineSalesTransactionTypeE.Sales).ToList();
                     await ProcessSalesTransactionRecords(salesTransactions).ConfigureAwait(false);
 
-                    if (onlineTransaction.Where(i => i.OnlineTransactionTypeId == 2).Any())
+                    if (onlineTransaction.Where(i => i.OnlineTransactionTypeId == (int)OnlineSalesTransactionTypeE.SSBRenewal).Any())
                     {
-                        var sSBRenewals = onlineTransaction.Where(i => i.OnlineTransactionTypeId == 2).ToList();
+                        var sSBRenewals = onlineTransaction.Where(i => i.OnlineTransactionTypeId == (int)OnlineSalesTransactionTypeE.SSBRenewal).ToList();
                         await ProcessSSBRenewals(sSBRenewals).ConfigureAwait(false);
                     }
                 }
