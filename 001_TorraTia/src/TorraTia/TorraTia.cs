@@ -23,7 +23,7 @@ namespace TorraTia
         private Timer _salesTimer;
         private Timer _failedLogTimer;
 
-        private readonly long _seconds = 30;
+        private readonly long _firstTickSeconds = 30;
         private PosEntities _context = new PosEntities();
         private long _onlineSystemUser;
         private System.ComponentModel.IContainer components;
@@ -258,8 +258,8 @@ namespace TorraTia
 
                     var _ssbItems = onlineSSB.sSBItems;
                     var _cashierSession = await GetOnlineCashierSession();
-                    var OneSSB = _ssbItems.FirstOrDefault().SSBId;
-                    var _oldSSB = _context.SSBs.Where(i => i.SSB_ID == OneSSB).FirstOrDefault();
+                    var oldSSBId = _ssbItems.FirstOrDefault().SSBId;
+                    var _oldSSB = _context.SSBs.Where(i => i.SSB_ID == oldSSBId).FirstOrDefault();
 
                     var SSBTillTransactionHolder = new SSB_Till_Transaction()
                     {
@@ -280,7 +280,7 @@ namespace TorraTia
             }
         }
 
-        private async Task CreateNewSSBContract(OnlineSSBDTO onlineSSB, Seller seller, decimal InititaionFee, SSB_Till_Transaction sSB_Till_Transaction, Cashier_Session cashier_Session, OnlineTransaction onlineTransaction)
+        private async Task CreateNewSSBContract(OnlineSSBDTO onlineSSB, Seller seller, decimal initiationFee, SSB_Till_Transaction sSB_Till_Transaction, Cashier_Session cashier_Session, OnlineTransaction onlineTransaction)
         {
             try
             {
@@ -301,7 +301,7 @@ namespace TorraTia
                     Cashier_Session_ID = cashier_Session.Cashier_Session_ID,
                     CCF_Funded = false,
                     MaturityDate = onlineTransaction.ReceivedDate.AddDays(29),
-                    Repayment_Amount = onlineSSB.InitPaid == false ? (onlineSSB.sSBItems.Sum(i => i.Capital) + InititaionFee) : onlineSSB.sSBItems.Sum(i => i.Capital),
+                    Repayment_Amount = onlineSSB.InitPaid == false ? (onlineSSB.sSBItems.Sum(i => i.Capital) + initiationFee) : onlineSSB.sSBItems.Sum(i => i.Capital),
                     InterestPerc = onlineSSB.InterestPercent,
                     AdminFeePercentage = onlineSSB.ServiceFeePercent,
                     Interest_Amount = onlineSSB.Capital * (onlineSSB.InterestPercent / 100),
@@ -445,9 +445,9 @@ namespace TorraTia
         {
             try
             {
-                var AreAllItemsRedeemed = _context.Set<SSB_Item>().Any(c => c.SSB_ID == i.ContractId && c.Redeemed_By == null);
+                var anyItemUnredeemed = _context.Set<SSB_Item>().Any(c => c.SSB_ID == i.ContractId && c.Redeemed_By == null);
 
-                if (AreAllItemsRedeemed)
+                if (anyItemUnredeemed)
                     return;
 
                 var ssb = _context.Set<SSB>().Find(i.ContractId);
@@ -576,10 +576,10 @@ namespace TorraTia
 
         private void StartTimers()
         {
-            var timer = ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.None).AppSettings.Settings["TimeToRun"].Value;
+            var timeToRun = ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.None).AppSettings.Settings["TimeToRun"].Value;
             var errInterval = ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.None).AppSettings.Settings["ErrorQueueInterval"].Value;
 
-            if (!string.IsNullOrEmpty(timer))
+            if (!string.IsNullOrEmpty(timeToRun))
             {
                 _salesTimer = new System.Threading.Timer(i =>
                 {
@@ -588,7 +588,7 @@ namespace TorraTia
                         CheckOnlineTransactions().Wait();
                     }
                 },
-                null, TimeSpan.FromSeconds(_seconds), TimeSpan.FromMinutes(Convert.ToDouble(timer)));
+                null, TimeSpan.FromSeconds(_firstTickSeconds), TimeSpan.FromMinutes(Convert.ToDouble(timeToRun)));
             }
 
             if (!string.IsNullOrEmpty(errInterval))
@@ -601,7 +601,7 @@ namespace TorraTia
                         ProcessErrorQueueItems(z).Wait();
                     }
                 },
-                null, TimeSpan.FromSeconds(_seconds), TimeSpan.FromMinutes(Convert.ToDouble(errInterval)));
+                null, TimeSpan.FromSeconds(_firstTickSeconds), TimeSpan.FromMinutes(Convert.ToDouble(errInterval)));
             }
         }
 
@@ -761,23 +761,23 @@ namespace TorraTia
         private Trading_Day GetTodaysTradingDay()
         {
             var curDate = StaticGlobalVariables.GetCurrentServerDate().Date;
-            var query = _context.Trading_Day.FirstOrDefault(i => i.Trading_Date == curDate);
-            if (query != null)
+            var tradingDay = _context.Trading_Day.FirstOrDefault(i => i.Trading_Date == curDate);
+            if (tradingDay != null)
             {
-                if (query.Trading_Date == null)
+                if (tradingDay.Trading_Date == null)
                     return null;
 
-                var TradingDay = new TradingDayDTO
+                var currentTradingDay = new TradingDayDTO
                 {
-                    TradingDate = query.Trading_Date.Value,
-                    TradingDateID = query.Trading_Day_ID,
-                    TradingLocked = (query.Trading_Locked.HasValue ? query.Trading_Locked.Value : false),
-                    Completed = (query.Completed_Date.HasValue ? true : false)
+                    TradingDate = tradingDay.Trading_Date.Value,
+                    TradingDateID = tradingDay.Trading_Day_ID,
+                    TradingLocked = (tradingDay.Trading_Locked.HasValue ? tradingDay.Trading_Locked.Value : false),
+                    Completed = (tradingDay.Completed_Date.HasValue ? true : false)
                 };
 
-                StaticGlobalVariables.CurrentTradingDay = TradingDay;
+                StaticGlobalVariables.CurrentTradingDay = currentTradingDay;
 
-                return query;
+                return tradingDay;
             }
             return null;
         }
@@ -951,7 +951,7 @@ namespace TorraTia
         {
             foreach (var failedLogItem in await onlineTransactionErrorLogs)
             {
-                var noStockResult = SendErrorLog(new ServiceErrorLogDTO
+                var uploadResult = SendErrorLog(new ServiceErrorLogDTO
                 {
                     Created = failedLogItem.Created,
                     ErrorLog = failedLogItem.ErrorLog,
@@ -961,7 +961,7 @@ namespace TorraTia
                     WebOnlineOrderId = Convert.ToInt64(failedLogItem.WebOnlineOrderId),
                 });
 
-                if (noStockResult.Result.Item1)
+                if (uploadResult.Result.Item1)
                 {
                     var serviceErrorLog = await _context.ServiceErrorLogs.FirstOrDefaultAsync(l => l.ServiceLogId == failedLogItem.ServiceLogId).ConfigureAwait(false);
                     if (serviceErrorLog != null)
