@@ -597,8 +597,7 @@ namespace TorraTia
                 {
                     lock (_context)
                     {
-                        var z = GetErrorQueue();
-                        ProcessErrorQueueItems(z).Wait();
+                        ProcessErrorQueueItems(GetErrorQueue()).Wait();
                     }
                 },
                 null, TimeSpan.FromSeconds(_firstTickSeconds), TimeSpan.FromMinutes(Convert.ToDouble(errInterval)));
@@ -613,7 +612,7 @@ namespace TorraTia
                 if (_systemDefaults != null)
                 {
                     StaticGlobalVariables.SystemDefaultList = _context.System_Default.ToDictionary(i => i.Default_Name, i => i.Default_Value);
-                    StaticGlobalVariables.InclusiveVatFactor = ((decimal)100 + Convert.ToDecimal(StaticGlobalVariables.SystemDefaultList["Vat_Percentage"])) / 100;
+                    StaticGlobalVariables.InclusiveVatFactor = (100m + Convert.ToDecimal(StaticGlobalVariables.SystemDefaultList["Vat_Percentage"])) / 100;
                 }
 
                 var _onlineApiSetting = await _context.SystemSettings.FirstOrDefaultAsync(i => i.SettingKey == "OnlineServiceAPI").ConfigureAwait(false);
@@ -772,7 +771,7 @@ namespace TorraTia
                     TradingDate = tradingDay.Trading_Date.Value,
                     TradingDateID = tradingDay.Trading_Day_ID,
                     TradingLocked = (tradingDay.Trading_Locked.HasValue ? tradingDay.Trading_Locked.Value : false),
-                    Completed = (tradingDay.Completed_Date.HasValue ? true : false)
+                    Completed = tradingDay.Completed_Date.HasValue
                 };
 
                 StaticGlobalVariables.CurrentTradingDay = currentTradingDay;
@@ -859,7 +858,6 @@ namespace TorraTia
         private async void LogError(long onlineWebTransactionId, ServiceErrorE serviceErrorType, string message, bool blUploadErrorLog = true)
         {
             bool? uploadSucceeded = null;
-            DateTime? processedDt = null;
             try
             {
                 if (blUploadErrorLog)
@@ -897,7 +895,7 @@ namespace TorraTia
                     ErrorLog = message,
                     ErrorTypeId = (int)serviceErrorType,
                     WebOnlineOrderId = onlineWebTransactionId,
-                    ProcessedDate = uploadSucceeded.HasValue ? Convert.ToBoolean(uploadSucceeded) ? StaticGlobalVariables.GetCurrentServerDate() : processedDt : processedDt,
+                    ProcessedDate = uploadSucceeded == true ? StaticGlobalVariables.GetCurrentServerDate() : (DateTime?)null,
                 };
 
                 _context.ServiceErrorLogs.Add(serviceErrorlog);
@@ -935,10 +933,8 @@ namespace TorraTia
                     eventLog.WriteEntry(errorMessage, EventLogEntryType.Error);
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                var message = ex.Message;
-                return;
             }
         }
 
@@ -1011,7 +1007,7 @@ namespace TorraTia
                     using (var response = await client.PostAsync(new Uri(StaticGlobalVariables.OnlineServiceAPI + "ServiceErrorLog"),
                     new StringContent(JsonConvert.SerializeObject(message),
                                                    Encoding.UTF8,
-                                                   _APIProperties["Content"].ToString())).ConfigureAwait(false))
+                                                   _APIProperties["Content"])).ConfigureAwait(false))
                     {
                         return new Tuple<bool, string>(response.IsSuccessStatusCode, response.ReasonPhrase);
                     }
