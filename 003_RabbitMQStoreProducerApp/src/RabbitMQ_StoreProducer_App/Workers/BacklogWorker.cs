@@ -63,8 +63,7 @@ namespace RabbitMQStoreProducer_App.Workers
             {
                 using (var conn = new SqlConnection(ConfigHelper.connectionString))
                 {       
-                    var results = conn.Query<WebStockMovement>(ConfigHelper.GetExtendedConfigSetting("appsettings.config", "BacklogQuery"),buffered:true, commandType:CommandType.Text, commandTimeout:int.MaxValue).ToList();
-                    spoolList = results.ToList();
+                    spoolList = conn.Query<WebStockMovement>(ConfigHelper.GetExtendedConfigSetting("appsettings.config", "BacklogQuery"),buffered:true, commandType:CommandType.Text, commandTimeout:int.MaxValue).ToList();
                 }
             }
             catch (Exception ex)
