@@ -394,7 +394,7 @@ namespace TorraTia
                 {
                     ContractId = i.SSBId,
                     InitiationFee = i.InitiationFee,
-                    InitianFeeVatPortion = i.InitiationFeeVatPortion,
+                    InitiationFeeVatPortion = i.InitiationFeeVatPortion,
                     InitiationFeeInterest = 0,
                     InitFeePaid = i.InitPaid
                 })
@@ -534,8 +534,8 @@ namespace TorraTia
                     SSB_ID = contract.ContractId,
                     isSubItem = false,
                     PaidInitFee = true,
-                    InitFeePaid = (contract.InitiationFee - contract.InitianFeeVatPortion),
-                    VatOnFeePaid = contract.InitianFeeVatPortion,
+                    InitFeePaid = (contract.InitiationFee - contract.InitiationFeeVatPortion),
+                    VatOnFeePaid = contract.InitiationFeeVatPortion,
                     IniterestOnFeePaid = contract.InitiationFeeInterest
                 });
 
@@ -547,7 +547,7 @@ namespace TorraTia
                     SSB_ID = contract.ContractId,
                     SSB_Payment_Type_ID = (int)SSBPaymentTypeE.InitiationFee,
                     Store_ID = Convert.ToInt64(StaticGlobalVariables.SystemDefaultList["Main_Store_ID"]),
-                    Vat = contract.InitianFeeVatPortion,
+                    Vat = contract.InitiationFeeVatPortion,
                 });
 
                 _context.Set<SSB_Payment>().Add(new SSB_Payment

@@ -17,7 +17,7 @@ namespace TorraTia.DTO
         public bool InitFeePaid { get; set; }
         public decimal InitiationFee { get; set; }
         public decimal InitiationFeeInterest { get; set; }
-        public decimal InitianFeeVatPortion { get; set; }
+        public decimal InitiationFeeVatPortion { get; set; }
     }
     public class ServiceErrorLogDTO
     {
